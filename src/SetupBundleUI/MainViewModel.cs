@@ -1,4 +1,5 @@
 using RALDAVIK.Common;
+using Microsoft.Tools.WindowsInstallerXml.UX;
 using Microsoft.Tools.WindowsInstallerXml.Bootstrapper;
 using System;
 using System.Collections.Generic;
@@ -438,7 +439,7 @@ namespace SetupBundleUI
                 {
                     // Engine is dereferenced here without a null check, while the call below uses
                     // ?. on it. An exception raised here ends up in the catch block.
-                    Bootstrapper.Engine.Log(LogLevel.Error, exception.Message + Environment.NewLine + Common.Properties.Resources.StackTrace + " " + exception.StackTrace);
+                    Bootstrapper.Engine.Log(LogLevel.Error, exception.Message + Environment.NewLine + Properties.Resources.StackTrace + " " + exception.StackTrace);
                     if (Bootstrapper.Command.Display == Display.Embedded)
                     {
                         Bootstrapper.Engine?.SendEmbeddedError(errorCode, exception.Message, uiHint);

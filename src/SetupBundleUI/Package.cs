@@ -10,6 +10,7 @@ namespace SetupBundleUI {
        }
 
         public string Id { get; set; }
+        public string DisplayName { get; set; }
         public PackageState State { get; set; }
         public RequestState RequestState { get; set; }
 

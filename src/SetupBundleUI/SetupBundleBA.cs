@@ -701,7 +701,7 @@ namespace SetupBundleUI
                 //see: https://github.com/wixtoolset/issues/issues/5204
                 if (Command.Action == LaunchAction.Uninstall && _ViewModel.Packages.Any(a => a.Id == args.PackageOrContainerId && (a.RequestState == Microsoft.Tools.WindowsInstallerXml.Bootstrapper.RequestState.ForceAbsent || a.RequestState == Microsoft.Tools.WindowsInstallerXml.Bootstrapper.RequestState.Absent)))
                 {
-                    string path = RALDAVIK.Common.RegistryHelper.GetUninstallValue(BADxmlBundle.Packages.Find(a => a.Id == args.PackageOrContainerId).DisplayName, this._manufacturer, "BundleCachePath");
+                    string path = RALDAVIK.Common.RegistryHelper.GetUninstallValue(Array.Find(BADxmlBundle.Packages, a => a.Id == args.PackageOrContainerId).DisplayName, this._manufacturer, "BundleCachePath");
                     if (!string.IsNullOrWhiteSpace(path))
                     {
                         Engine.SetLocalSource(args.PackageOrContainerId, args.PayloadId, path);

@@ -1,0 +1,8 @@
+namespace RALDAVIK.Common
+{
+    public enum Platform
+    {
+        x86,
+        x64
+    }
+}
