@@ -363,8 +363,11 @@ namespace SetupBundleUI
                         {
                             // Plans an UpdateReplace. The command is always executable, so
                             // availability must be controlled by the view, e.g. through
-                            // BundleUpdateAvailable.
+                            // BundleUpdateAvailable. The download shows on the progress page.
+                            IsBusy = true;
+                            launchaction = LaunchAction.UpdateReplace;
                             Bootstrapper.Engine.Plan(LaunchAction.UpdateReplace);
+                            SelectedTab = 4;
                         },
                         param =>
                         {
