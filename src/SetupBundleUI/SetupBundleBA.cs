@@ -485,7 +485,7 @@ namespace SetupBundleUI
 		                    blockingMessage = string.Format(Properties.Resources.error_OS2Old, string.Join(" " + Properties.Resources.or + " ", conditionMinOS.Split(';')));
 		                //x86/32 Bit does not work anymore, hope nobody needs it :/
 		                else if (condx32MOS?.Length > 0 && Engine.EvaluateCondition(condx32MOS))
-		                    blockingMessage = Properties.Resources.error_OS2Old;
+		                    blockingMessage = string.Format(Properties.Resources.error_OS2Old, string.Join(" " + Properties.Resources.or + " ", conditionMinOS.Split(';')));
 		                else if((comp.TotalPhysicalMemory / 1024 / 1024) < reqram)
 	                        blockingMessage = string.Format(Properties.Resources.error_PhysicalMemoryTooLow, reqram);
 		                else if(System.Windows.Forms.Screen.PrimaryScreen.Bounds.Width < minwidth || System.Windows.Forms.Screen.PrimaryScreen.Bounds.Height < minheight)
@@ -1183,7 +1183,7 @@ namespace SetupBundleUI
                     if (_ViewModel.launchaction == LaunchAction.UpdateReplace &&
                         args.ProgressPercentage <= 50)
                     {
-                        mutex.Dispose();
+                        mutex?.Dispose();
                     }
 
                     _ViewModel.PackageProgressPercentage = args.ProgressPercentage;
