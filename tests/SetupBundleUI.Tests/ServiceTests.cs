@@ -21,6 +21,7 @@ namespace SetupBundleUI.Tests
             Assert.IsType<BasicHttpBinding>(WSHelper.GetChannelBinding(new Uri("http://localhost/install_service.php")));
             Assert.IsType<BasicHttpsBinding>(WSHelper.GetChannelBinding(new Uri("https://localhost/install_service.php")));
             Assert.Null(WSHelper.GetChannelBinding(new Uri("ftp://localhost/install_service.php")));
+            Assert.Equal(Uri.UriSchemeHttps, WSHelper.GetChannelBinding(new Uri("https://localhost/install_service.php"), "installService").Scheme);
         }
 
         [Fact]

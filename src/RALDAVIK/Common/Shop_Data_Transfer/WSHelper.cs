@@ -24,11 +24,12 @@ namespace RALDAVIK.Common.Shop_Data_Transfer
         }
 
         /// <summary>
-        /// WS binding with the same timeouts, size limit and name as the basic bindings.
+        /// WS binding over https (transport security) with the same timeouts, size limit and name
+        /// as the basic bindings.
         /// </summary>
         public static WSHttpBinding getHttpsBinding(string configurationname)
         {
-            return new WSHttpBinding
+            return new WSHttpBinding(SecurityMode.Transport)
             {
                 SendTimeout = new TimeSpan(0, 0, 0, 0, 100000),
                 OpenTimeout = new TimeSpan(0, 0, 0, 0, 100000),
