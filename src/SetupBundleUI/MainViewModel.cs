@@ -129,7 +129,7 @@ namespace SetupBundleUI
             set
             {
                 _LastResultCode = value;
-                OnPropertiesChanged(new string[] { nameof(LastResultCode) });
+                OnPropertiesChanged(new string[] { nameof(LastResultCode), nameof(CanInstall), nameof(CanUninstall) });
             }
         }
         [DataMember()]

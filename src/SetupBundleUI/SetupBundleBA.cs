@@ -281,11 +281,11 @@ namespace SetupBundleUI
 
                 if (this.Command.Display == Display.Embedded)
                 {
-                    this.Engine.Quit(0);
+                    this.Engine.Quit(_ViewModel.LastResultCode == -1 ? 0 : _ViewModel.LastResultCode);
                 }
                 else
                 {
-                    this.Engine.Quit(0);
+                    this.Engine.Quit(_ViewModel.LastResultCode == -1 ? 0 : _ViewModel.LastResultCode);
                 }
             }
             catch (Exception ex)
@@ -472,7 +472,7 @@ namespace SetupBundleUI
 					SetVariable("HostProgramUpdate", "1", VariableTyp.Numeric);
 				}
                 //if there is no blocking process, we start checking RAM and curent resoloution
-                else if (Command.Display != Display.Embedded)
+                if (blockingMessage.Length == 0 && Command.Display != Display.Embedded)
                 {
 	                if (!IsSingleInstance())
 	                {
@@ -594,14 +594,15 @@ namespace SetupBundleUI
             uniqueName = uniqueName ?? string.Format("{0}_{1}", upgradeCode, productCode);
             try
             {   // Only one process is allowed
-                System.Threading.Mutex.OpenExisting(uniqueName);
+                System.Threading.Mutex.OpenExisting(uniqueName).Dispose();
                 // If the process is already exists, we can’t get here( it shoud be a error occured)
             }
             catch
             {
                 // If the process is first attempt, will get there.
-                this.mutex = new System.Threading.Mutex(true, uniqueName);
-                return true;
+                bool createdNew;
+                this.mutex = new System.Threading.Mutex(true, uniqueName, out createdNew);
+                return createdNew;
             }
             return false;
         }
@@ -1080,7 +1081,7 @@ namespace SetupBundleUI
                     }
                 }
                 _ViewModel.SelectedTab = 4;
-                args.Result = (args.Result == Result.Cancel || _ViewModel.IsCancelled) ? Result.Cancel : Result.Ok;
+                args.Result = _ViewModel.IsCancelled ? Result.Cancel : args.Result;
             }
             catch (Exception ex)
             {
@@ -1347,6 +1348,7 @@ namespace SetupBundleUI
             try
             {
             	Engine.Log(LogLevel.Verbose, string.Format("OnError Result: {0}; ErrorMessage: {1}; ErrorCode: {2}", args.Result.ToString(), args.ErrorMessage, args.ErrorCode));
+                base.OnError(args);
                 _ViewModel.SetErrorMessage(args.ErrorMessage);
 
                 if (Command.Display == Display.Embedded)
@@ -1411,7 +1413,7 @@ namespace SetupBundleUI
             {
                 if (disposing)
                 {
-                    mutex.Dispose();
+                    mutex?.Dispose();
                 }
                 disposedValue = true;
             }

@@ -69,6 +69,9 @@ namespace SetupBundleUI.Tests
             raised.Clear();
             model.DetectedScenario = Scenario.MajorUpgrade;
             Assert.Equal(can, raised);
+            raised.Clear();
+            model.LastResultCode = 0;
+            Assert.Subset(new HashSet<string>(raised), new HashSet<string>(new[] { nameof(MainViewModel.CanInstall), nameof(MainViewModel.CanUninstall) }));
         }
     }
 }
