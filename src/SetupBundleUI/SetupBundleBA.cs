@@ -98,7 +98,7 @@ namespace SetupBundleUI
         #endregion Variables
         private System.Threading.Mutex mutex;
 
-        private int c;
+        private int attachedContainerRetries;
 		
 		#region Utility_functions
         public void SendExceptionToWS(Exception ex)
@@ -115,8 +115,8 @@ namespace SetupBundleUI
 
                 if (!MainViewModel.GetCultures(null).Contains<CultureInfo>(System.Threading.Thread.CurrentThread.CurrentUICulture) && !MainViewModel.GetCultures(null).Contains<CultureInfo>(System.Threading.Thread.CurrentThread.CurrentUICulture.Parent))
                 {
-                    var teCI = MainViewModel.GetCultures(null).Find(a => a.TwoLetterISOLanguageName == thisAssemblyInfo.NeutralResourcesLanguage);
-					if (teCI != null) RALDAVIK.Common.SystemHelper.SetCulture(teCI);
+                    var neutralCulture = MainViewModel.GetCultures(null).Find(a => a.TwoLetterISOLanguageName == thisAssemblyInfo.NeutralResourcesLanguage);
+					if (neutralCulture != null) RALDAVIK.Common.SystemHelper.SetCulture(neutralCulture);
                 }
 
                 Engine.Log(LogLevel.Verbose, "Launching BA");
@@ -717,9 +717,9 @@ namespace SetupBundleUI
                     Engine.Log(LogLevel.Standard, "ResolveSource event: " + "Set Result to Download");
                     args.Result = Result.Download;
                 }
-                else if (!File.Exists(args.LocalSource) && string.IsNullOrEmpty(args.DownloadSource) && c == 0 && args.PackageOrContainerId == "WixAttachedContainer")
+                else if (!File.Exists(args.LocalSource) && string.IsNullOrEmpty(args.DownloadSource) && attachedContainerRetries == 0 && args.PackageOrContainerId == "WixAttachedContainer")
                 {
-                    c++;
+                    attachedContainerRetries++;
                     Engine.Log(LogLevel.Standard, "ResolveSource event: " + "Set WixAttachedContainer LocalSource to " + Engine.FormatString("[WixBundleOriginalSource]"));
                     Engine.SetLocalSource(args.PackageOrContainerId, args.PayloadId, Engine.FormatString("[WixBundleOriginalSource]"));
                     Engine.Log(LogLevel.Standard, "ResolveSource event: " + "Retry");
