@@ -479,7 +479,7 @@ namespace SetupBundleUI
         {
             // Passing a resource type always rebuilds and overwrites the shared cache, so a call
             // made for testing replaces the list that later default calls return.
-            if (resxType != (Type)null || inExeAvailableCultures == null)
+            if (resxType != null || inExeAvailableCultures == null)
             {
                 // http://stackoverflow.com/questions/897402/how-can-i-get-a-list-of-locales-from-net
                 inExeAvailableCultures = ResourcesHelper.GetTranslatedInstalledCultures(resxType ?? typeof(Properties.Resources)).ToList();

@@ -647,10 +647,10 @@ namespace SetupBundleUI
             {
                 throw new ArgumentNullException("name");
             }
-            variable = new long?();
+            variable = null;
             if (Engine.NumericVariables.Contains(name))
             {
-                variable = new long?(Engine.NumericVariables[name]);
+                variable = Engine.NumericVariables[name];
             }
         }
         public void GetVariable(string name, out Version variable)
@@ -668,8 +668,7 @@ namespace SetupBundleUI
 
         public bool? GetBoolVariable (string variableName)
         {
-            bool? variable;
-            variable = null;
+            bool? variable = null;
             if (Engine.NumericVariables.Contains(variableName))
             {
                 variable = Engine.NumericVariables[variableName] == 1;
